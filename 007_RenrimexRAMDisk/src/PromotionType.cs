@@ -1,0 +1,11 @@
+ 
+namespace Renrimex.RAMDisk
+{
+    public enum PromotionType
+    {
+        Message,
+        Offer,
+        Promo,
+        BuyNow
+    }
+}

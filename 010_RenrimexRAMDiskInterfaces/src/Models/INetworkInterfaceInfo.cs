@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace Renrimex.RAMDisk.Interfaces.Models
+{
+    public interface INetworkInterfaceInfo
+    {
+        string MACAddress { get; }
+        List<string> otherMacAddresses { get; }
+    }
+}

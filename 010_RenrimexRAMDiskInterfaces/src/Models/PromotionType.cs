@@ -1,0 +1,10 @@
+namespace Renrimex.RAMDisk.Interfaces.Models
+{
+    public enum PromotionType
+    {
+        Message = 0,
+        Offer,
+        Promo,
+        BuyNow
+    }
+}

@@ -1,0 +1,9 @@
+namespace Renrimex.RAMDisk.Interfaces.Models
+{
+    public enum SaveMode
+    {
+        DoNotSave = 0,
+        SaveOnStop = 1,
+        SaveInBackground = 2
+    }
+}
