@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace Renrimex.Utilities
+{
+    /// <summary> A list of pairs that takes collection initializers such as <c>{ a, b }</c> </summary>
+    public class TupleList<T1, T2> : List<Tuple<T1, T2>>
+    {
+        public void Add(T1 item1, T2 item2)
+        {
+            Add(new Tuple<T1, T2>(item1, item2));
+        }
+    }
+}

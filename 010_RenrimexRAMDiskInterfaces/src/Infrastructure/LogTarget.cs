@@ -1,0 +1,9 @@
+namespace Renrimex.RAMDisk.Interfaces.Infrastructure
+{
+    public enum LogTarget
+    {
+        File,
+        Console,
+        SyncConsole
+    }
+}

@@ -1,0 +1,7 @@
+namespace Renrimex.RAMDisk.Interfaces.Models
+{
+    public interface IComputerSerialNoInfo
+    {
+        string ComputerSerialNumber { get; }
+    }
+}
