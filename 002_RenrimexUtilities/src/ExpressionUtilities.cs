@@ -10,18 +10,21 @@ namespace Renrimex.Utilities
     /// <summary> Helpers for property expressions and property reflection </summary>
     public static class ExpressionUtilities
     {
-        /// <summary> Every instance property of a type, public or not, its base types' included </summary>
+        /// <summary> Every instance property of a type, public or not, with those of its base types (or, for an interface, of the interfaces it extends) </summary>
         public static IEnumerable<PropertyInfo> GetAllProperties(Type type)
         {
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            var names = new HashSet<string>();
+            var types = new List<Type>();
             for (var t = type; t != null; t = t.BaseType)
             {
-                foreach (var property in t.GetProperties(flags).Where(p => p.GetIndexParameters().Length == 0 && names.Add(p.Name)))
-                {
-                    yield return property;
-                }
+                types.Add(t);
             }
+            if (type.IsInterface)
+            {
+                types.AddRange(type.GetInterfaces());
+            }
+            var names = new HashSet<string>();
+            return types.SelectMany(t => t.GetProperties(flags)).Where(p => p.GetIndexParameters().Length == 0 && names.Add(p.Name)).ToList();
         }
 
         /// <summary> The public instance properties of a type; for an interface, those of the interfaces it extends too </summary>

@@ -102,13 +102,13 @@ namespace Renrimex.ObjectModel
       {
         if (_action == null)
         {
-          return new Command(Name, () => {}, false);
+          return new Command(Name, () => {}, () => false);
         }
         else if (CanExecuteProperty != null)
         {
           return new Command(Name, _action, CanExecuteProperty.Compile());
         }
-        return new Command(Name, _action, true);
+        return new Command(Name, _action, () => true);
       }
 
       private CommandBase ToCommand()
@@ -164,9 +164,10 @@ namespace Renrimex.ObjectModel
         }
         else if (CanExecuteProperty != null)
         {
-          return new Command<T>(Name, _action, CanExecuteProperty.Compile());
+          var canExecute = CanExecuteProperty.Compile();
+          return new Command<T>(Name, _action, _ => canExecute());
         }
-        return new Command<T>(Name, _action, true);
+        return new Command<T>(Name, _action, _ => true);
       }
     }
   }
