@@ -11,5 +11,84 @@ namespace Renrimex.RAMDisk.App.Properties
         {
             get { return defaultInstance; }
         }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("True")]
+        public bool CallUpgrade
+        {
+            get { return ((bool) (this["CallUpgrade"])); }
+            set { this["CallUpgrade"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool HideAmdMemoryDetectedMessage
+        {
+            get { return ((bool) (this["HideAmdMemoryDetectedMessage"])); }
+            set { this["HideAmdMemoryDetectedMessage"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool HideAmdMemoryNotDetectedMessage
+        {
+            get { return ((bool) (this["HideAmdMemoryNotDetectedMessage"])); }
+            set { this["HideAmdMemoryNotDetectedMessage"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("0001-01-01T00:00:00")]
+        public global::System.DateTime LastPopUnderDisplayTime
+        {
+            get { return ((global::System.DateTime) (this["LastPopUnderDisplayTime"])); }
+            set { this["LastPopUnderDisplayTime"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        public global::System.Collections.Specialized.StringCollection PromotionsOffered
+        {
+            get { return ((global::System.Collections.Specialized.StringCollection) (this["PromotionsOffered"])); }
+            set { this["PromotionsOffered"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool AdvancedSettingsConfigured
+        {
+            get { return ((bool) (this["AdvancedSettingsConfigured"])); }
+            set { this["AdvancedSettingsConfigured"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool AdvancedSettingsEnabled
+        {
+            get { return ((bool) (this["AdvancedSettingsEnabled"])); }
+            set { this["AdvancedSettingsEnabled"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("False")]
+        public bool ManuallySetTimeout
+        {
+            get { return ((bool) (this["ManuallySetTimeout"])); }
+            set { this["ManuallySetTimeout"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
+        public string SaveImageNowPath
+        {
+            get { return ((string) (this["SaveImageNowPath"])); }
+            set { this["SaveImageNowPath"] = value; }
+        }
+
+        [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("60")]
+        public uint TimeoutSeconds
+        {
+            get { return ((uint) (this["TimeoutSeconds"])); }
+            set { this["TimeoutSeconds"] = value; }
+        }
     }
 }
