@@ -179,7 +179,7 @@ namespace Renrimex.RAMDisk.App
             SetStatus("Usage: {0} <command>\n\nCommands:", Branding.ExecutableName);
             foreach (var command in _commands.Where(c => !c.Internal).OrderBy(c => c.Keyword))
             {
-                var names = string.Join(", ", command.Aliases.Distinct());
+                var names = string.Join(", ", new[] { command.Keyword }.Concat(command.Aliases).Distinct());
                 var note = command.InteractiveOnly ? " (interactive session only)" : command.ImmediateOnly ? " (not in an interactive session)" : "";
                 foreach (var row in StringUtilities.WordWrap(command.HelpText + note, Math.Max(WindowWidth - 25, 20)).Select((text, i) => new { text, i }))
                 {

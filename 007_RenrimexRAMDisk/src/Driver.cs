@@ -18,7 +18,6 @@ namespace Renrimex.RAMDisk
   using Renrimex.RAMDisk.Interfaces;
   using Renrimex.RAMDisk.Interfaces.Annotations;
   using Renrimex.RAMDisk.Interfaces.Infrastructure;
-  using Renrimex.RAMDisk.Interfaces.Infrastructure.Validation;
   using Renrimex.RAMDisk.Interfaces.Models;
   using Renrimex.Utilities;
 

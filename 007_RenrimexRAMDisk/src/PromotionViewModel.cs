@@ -41,7 +41,7 @@ namespace Renrimex.RAMDisk
 					PreserveOffer = true;
 
 					break;
-				case PromotionType.Promotion:
+				case PromotionType.Promo:
 					Logger.Info("Promo \"{0}\" : {1} @ {2}", args.Title, args.Body, args.Url);
 
 					Url = args.Url;

@@ -133,7 +133,7 @@ namespace Renrimex.RAMDisk
 
                 OnNewPromotion( this, new NewPromotionEventArgs( PromotionType.Message, "Test message", "This is a test message" ) );
                 OnNewPromotion( this, new NewPromotionEventArgs( PromotionType.Offer, "Test offer", "Connect to Renrimex's website.", new Uri( "http://www.vendor.example/" ) ) );
-                OnNewPromotion( this, new NewPromotionEventArgs( PromotionType.Promotion, "Test promo", "Connect to Google.", new Uri( "http://www.google.com/" ) ) );
+                OnNewPromotion( this, new NewPromotionEventArgs( PromotionType.Promo, "Test promo", "Connect to Google.", new Uri( "http://www.google.com/" ) ) );
             }
         }
 
@@ -267,7 +267,7 @@ namespace Renrimex.RAMDisk
                 message += "\n\nFor larger disks, please purchase a full license.";
                 OfferPromotion(
                     new NewPromotionEventArgs(
-                        PromotionType.Advertisment,
+                        PromotionType.BuyNow,
                         title,
                         message,
                         Branding.PurchaseUrl ) );

@@ -131,7 +131,7 @@ namespace Renrimex.RAMDisk
             {
                 if (!FileSystems.Contains(FormatFileSystem.VFAT))
                 {
-                    FileSystems.Insert(PlatformDetails.FileSystemsSupported.IndexOf(FormatFileSystem.VFAT), FormatFileSystem.VFAT);
+                    FileSystems.Insert(PlatformDetails.FileSystemsSupported.IndexOf(FormatFileSystem.FAT32) + 1, FormatFileSystem.VFAT);
                 }
             }
             else

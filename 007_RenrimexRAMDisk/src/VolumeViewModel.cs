@@ -15,7 +15,6 @@ namespace Renrimex.RAMDisk
     using System.Threading;
     using System.Windows.Input;
     using Renrimex.ObjectModel;
-    using Renrimex.ObjectModel.Commands;
     using Renrimex.ObjectModel.InteractionRequest;
     using Renrimex.RAMDisk.Interfaces.Annotations;
     using Renrimex.RAMDisk.Interfaces.Infrastructure;
@@ -208,7 +207,7 @@ namespace Renrimex.RAMDisk
                 License = ApplicationServices.License;
                 ApplicationSettings = ApplicationServices.ApplicationSettings;
                 StatusIsIndeterminate = false;
-                _startupMode = StartupMode.Image;
+                _startupMode = StartupMode.LoadImageFile;
 			}
 
 			HostCommands.Shutdown.RegisterCommand(Close);
@@ -226,7 +225,7 @@ namespace Renrimex.RAMDisk
         /// </summary>
         private void BrowseForImagePathExecute()
 		{
-			string imagePath = StartupMode == StartupMode.Image ? ApplicationServices.GetOpenFilePath(ImagePath, ImageFileExtension, ImageFileFilter) : ApplicationServices.GetSaveFilePath(ImagePath, ImageFileExtension, ImageFileFilter, true);
+			string imagePath = StartupMode == StartupMode.LoadImageFile ? ApplicationServices.GetOpenFilePath(ImagePath, ImageFileExtension, ImageFileFilter) : ApplicationServices.GetSaveFilePath(ImagePath, ImageFileExtension, ImageFileFilter, true);
 			if (!String.IsNullOrEmpty(imagePath)) {
 				ImagePath = imagePath;
 			}
@@ -1288,7 +1287,7 @@ namespace Renrimex.RAMDisk
                     }
 
                     if (V44FeaturesVisible) {
-                        FileSystem = OldFileSystem = FormatFileSystem.Auto;
+                        FileSystem = OldFileSystem = FormatFileSystem.Unformatted;
                     }
 
                     LoadInBackground = LoadInBackgroundSupported;
@@ -1333,7 +1332,7 @@ namespace Renrimex.RAMDisk
 		[DependsOn(nameof(StartupMode))]
         public string LabelStringFromImage {
             get {
-                return (StartupMode == StartupMode.CreateNewNtfsFormattedDisk) ? "Store Image at" : "From Image";
+                return (StartupMode == StartupMode.CreateNtfs) ? "Store Image at" : "From Image";
             }
         }
 
@@ -1466,7 +1465,7 @@ namespace Renrimex.RAMDisk
                 SaveImageNowPath = null;
             }
             if (V44FeaturesVisible) {
-                StartupMode = StartupMode.Image;
+                StartupMode = StartupMode.LoadImageFile;
                 bNotFirstNotification = true;
                 bRestoreDefaults = false;
             }
@@ -1625,10 +1624,10 @@ namespace Renrimex.RAMDisk
         private void SimplifySettings()
         {
             AutoStart = true;
-            if ((FileSystem == FormatFileSystem.Fat16)
-                || (FileSystem == FormatFileSystem.Fat32))
-                FileSystem = OldFileSystem = FormatFileSystem.Fat;
-            BootSector = OldBootSector = FormatBootSector.Normal;
+            if ((FileSystem == FormatFileSystem.FAT)
+                || (FileSystem == FormatFileSystem.FAT32))
+                FileSystem = OldFileSystem = FormatFileSystem.exFAT;
+            BootSector = OldBootSector = FormatBootSector.Full;
 
             // Don't cancel load in background -- we don't want any complicated choices
             if (LoadAtStartup) {
@@ -1639,7 +1638,7 @@ namespace Renrimex.RAMDisk
         /// <summary>
         /// Gets if settings need simplification.
         /// </summary>
-        private bool SettingsNeedSimplification => !AutoStart || (FileSystem == FormatFileSystem.Fat16) || (FileSystem == FormatFileSystem.Fat32) || (BootSector != FormatBootSector.Normal) || ((LoadAtStartup && LoadInBackgroundSupported && !LoadInBackground));
+        private bool SettingsNeedSimplification => !AutoStart || (FileSystem == FormatFileSystem.FAT) || (FileSystem == FormatFileSystem.FAT32) || (BootSector != FormatBootSector.Full) || ((LoadAtStartup && LoadInBackgroundSupported && !LoadInBackground));
 
         /// <summary>
         /// Gets or sets if advanced settings are enabled.
@@ -1684,10 +1683,10 @@ namespace Renrimex.RAMDisk
             get {
 
                 if (V44FeaturesVisible) {
-                    return (StartupMode == StartupMode.CreateNewNtfsFormattedDisk) || (!String.IsNullOrEmpty(LoadImageError)) || (Volume.FindAndFormatNewDisk);
+                    return (StartupMode == StartupMode.CreateNtfs) || (!String.IsNullOrEmpty(LoadImageError)) || (Volume.FindAndFormatNewDisk);
                 }
                 else {
-                    return (FileSystem != FormatFileSystem.Auto);
+                    return (FileSystem != FormatFileSystem.Unformatted);
                 }
             }
         }
@@ -1708,25 +1707,25 @@ namespace Renrimex.RAMDisk
         /// Gets the IsFat16Enabled property
         /// </summary>
 		[DependsOn(nameof(FileSystemsSupported), nameof(DiskMegabytes))]
-        public bool IsFat16Enabled => IsFileSystemEnabled(FormatFileSystem.Fat16);
+        public bool IsFat16Enabled => IsFileSystemEnabled(FormatFileSystem.FAT);
 
         /// <summary>
         /// Gets the IsFat32Enabled property
         /// </summary>
 		[DependsOn(nameof(FileSystemsSupported), nameof(DiskMegabytes))]
-        public bool IsFat32Enabled => IsFileSystemEnabled(FormatFileSystem.Fat32);
+        public bool IsFat32Enabled => IsFileSystemEnabled(FormatFileSystem.FAT32);
 
         /// <summary>
         /// Gets the IsFatEnabled property
         /// </summary>
 		[DependsOn(nameof(FileSystemsSupported), nameof(DiskMegabytes))]
-        public bool IsFatEnabled => IsFileSystemEnabled(FormatFileSystem.Fat);
+        public bool IsFatEnabled => IsFileSystemEnabled(FormatFileSystem.exFAT);
 
         /// <summary>
         /// Gets the IsNtfsEnabled property
         /// </summary>
 		[DependsOn(nameof(FileSystemsSupported), nameof(DiskMegabytes))]
-        public bool IsNtfsEnabled => IsFileSystemEnabled(FormatFileSystem.Ntfs);
+        public bool IsNtfsEnabled => IsFileSystemEnabled(FormatFileSystem.NTFS);
 
         private bool IsFileSystemEnabled(FormatFileSystem fileSystem)
         {
@@ -1771,7 +1770,7 @@ namespace Renrimex.RAMDisk
 		{
 			get {
 				if (_saveModes == null) {
-					_saveModes = new ObservableCollection<SaveMode> { SaveMode.Never, SaveMode.AtShutdown, SaveMode.AtSpecifiedTimesDuringDriverOperation };
+					_saveModes = new ObservableCollection<SaveMode> { SaveMode.DoNotSave, SaveMode.SaveOnStop, SaveMode.SaveInBackground };
 					UpdateSaveModes(_saveModes);
 					_saveModes.CollectionChanged += (sender, args) => OnPropertyChanged(() => SaveModesAvailable);
 				}
@@ -1798,11 +1797,11 @@ namespace Renrimex.RAMDisk
 		private void UpdateSaveModes(ObservableCollection<SaveMode> saveModes)
         {
             if (BackgroundUpdateSupported) {
-                if (!saveModes.Contains(SaveMode.AtSpecifiedTimesDuringDriverOperation))
-                    saveModes.Add(SaveMode.AtSpecifiedTimesDuringDriverOperation);
+                if (!saveModes.Contains(SaveMode.SaveInBackground))
+                    saveModes.Add(SaveMode.SaveInBackground);
             }
             else {
-                saveModes.Remove(SaveMode.AtSpecifiedTimesDuringDriverOperation);
+                saveModes.Remove(SaveMode.SaveInBackground);
             }
         }
 
@@ -1817,53 +1816,53 @@ namespace Renrimex.RAMDisk
                     return _startupMode;
                 }
                 if (LoadAtStartup)
-                    return StartupMode.Image;
+                    return StartupMode.LoadImageFile;
 
                 switch(FileSystem) {
-                    case FormatFileSystem.Fat16:
-                    case FormatFileSystem.Fat32:
-                    case FormatFileSystem.Fat:
-                        return StartupMode.CreateNewDosFormattedDisk;
-                    case FormatFileSystem.Ntfs:
-                        return StartupMode.CreateNewNtfsFormattedDisk;
+                    case FormatFileSystem.FAT:
+                    case FormatFileSystem.FAT32:
+                    case FormatFileSystem.exFAT:
+                        return StartupMode.CreateFat;
+                    case FormatFileSystem.NTFS:
+                        return StartupMode.CreateNtfs;
                     default:
                         if (V44FeaturesVisible)
-                            return StartupMode.CreateNewNtfsFormattedDisk;
+                            return StartupMode.CreateNtfs;
                         else
-                            return StartupMode.CreateDiskWithoutFormatting;
+                            return StartupMode.CreateUnformatted;
                 }
             }
             set {
                 switch (value) {
-                    case StartupMode.Image:
+                    case StartupMode.LoadImageFile:
                         LoadImageError = null;
                         LoadAtStartup = true;
                         LoadInBackground = LoadInBackgroundSupported;
                         if (V44FeaturesVisible) {
-                            _startupMode = StartupMode.Image;
+                            _startupMode = StartupMode.LoadImageFile;
                             OnPropertyChanged(() => StartupMode);
                             OnPropertyChanged(() => LoadAtStartup);
                         }
                         break;
 
-                    case StartupMode.CreateDiskWithoutFormatting:
+                    case StartupMode.CreateUnformatted:
                         LoadAtStartup = false;
-                        FileSystem = FormatFileSystem.Auto;
+                        FileSystem = FormatFileSystem.Unformatted;
                         break;
 
-                    case StartupMode.CreateNewDosFormattedDisk:
+                    case StartupMode.CreateFat:
                         LoadAtStartup = false;
-                        FileSystem = FormatFileSystem.Fat;
+                        FileSystem = FormatFileSystem.exFAT;
                         break;
 
-                    case StartupMode.CreateNewNtfsFormattedDisk:
+                    case StartupMode.CreateNtfs:
                         if (V44FeaturesVisible) {
-                            _startupMode = StartupMode.CreateNewNtfsFormattedDisk;
-                            FileSystem = FormatFileSystem.Auto;
+                            _startupMode = StartupMode.CreateNtfs;
+                            FileSystem = FormatFileSystem.Unformatted;
                             OnPropertyChanged(() => StartupMode);
                         }
                         else {
-                            FileSystem = FormatFileSystem.Ntfs;
+                            FileSystem = FormatFileSystem.NTFS;
                             LoadAtStartup = false;
                         }
                         break;
@@ -1882,11 +1881,11 @@ namespace Renrimex.RAMDisk
 			get {
 				if (_startupModes == null) {
                     if (V44FeaturesVisible) {
-                        _startupModes = new ObservableCollection<StartupMode> { StartupMode.CreateNewNtfsFormattedDisk, StartupMode.Image };
+                        _startupModes = new ObservableCollection<StartupMode> { StartupMode.CreateNtfs, StartupMode.LoadImageFile };
 
                     }
                     else {
-                        _startupModes = new ObservableCollection<StartupMode> { StartupMode.CreateNewNtfsFormattedDisk, StartupMode.CreateNewDosFormattedDisk, StartupMode.CreateDiskWithoutFormatting, StartupMode.Image };
+                        _startupModes = new ObservableCollection<StartupMode> { StartupMode.CreateNtfs, StartupMode.CreateFat, StartupMode.CreateUnformatted, StartupMode.LoadImageFile };
 
                     }
                     UpdateStartupModes(_startupModes);
@@ -1914,13 +1913,13 @@ namespace Renrimex.RAMDisk
         /// <param name="startupModes">Startup modes collection to update</param>
 		private void UpdateStartupModes(ObservableCollection<StartupMode> startupModes)
         {
-            if (FileSystemsSupported.Contains(FormatFileSystem.Ntfs)) {
-                if (!startupModes.Contains(StartupMode.CreateNewNtfsFormattedDisk))
-                    startupModes.Insert(StartupModes.IndexOf(StartupMode.CreateNewDosFormattedDisk),
-                        StartupMode.CreateNewNtfsFormattedDisk);
+            if (FileSystemsSupported.Contains(FormatFileSystem.NTFS)) {
+                if (!startupModes.Contains(StartupMode.CreateNtfs))
+                    startupModes.Insert(StartupModes.IndexOf(StartupMode.CreateFat),
+                        StartupMode.CreateNtfs);
             }
             else {
-                startupModes.Remove(StartupMode.CreateNewNtfsFormattedDisk);
+                startupModes.Remove(StartupMode.CreateNtfs);
             }
         }
 
@@ -2080,32 +2079,32 @@ namespace Renrimex.RAMDisk
         public SaveMode SaveMode {
 			get {
 				if (BackgroundUpdate) {
-					return SaveMode.AtSpecifiedTimesDuringDriverOperation;
+					return SaveMode.SaveInBackground;
 				}
 
 				if (SaveAtShutdown) {
-					return SaveMode.AtShutdown;
+					return SaveMode.SaveOnStop;
 				}
 
-				return SaveMode.Never;
+				return SaveMode.DoNotSave;
 			}
 			set {
 				isSaveModeUpdateInProgress = true;
 				using (SuspendPropertyNotifications()) {
 					switch (value) {
-						case SaveMode.Never:
+						case SaveMode.DoNotSave:
 							SaveAtShutdown = false;
 							BackgroundUpdate = false;
 							AutoSave = false;
 							break;
 
-						case SaveMode.AtShutdown:
+						case SaveMode.SaveOnStop:
 							SaveAtShutdown = true;
 							BackgroundUpdate = false;
 							AutoSave = false;
 							break;
 
-						case SaveMode.AtSpecifiedTimesDuringDriverOperation:
+						case SaveMode.SaveInBackground:
 							BackgroundUpdate = true;
 							break;
 
@@ -2181,7 +2180,7 @@ namespace Renrimex.RAMDisk
 								"There is an existing {0} MB disk image saved {1}.  Changing the disk size or other format options could overwrite that image.  All data on the old image could be lost.  Do you want to proceed?", OldDiskMegabytes, ImagePath);
 					}
 
-					if (HaveFormatSettingsChanged() || StartupMode != StartupMode.Image) {
+					if (HaveFormatSettingsChanged() || StartupMode != StartupMode.LoadImageFile) {
 						if (!ApplicationServices.AskQuestion(
 							"RAMDisk Image file already exists",
 							"WARNING! Existing RAMDisk imagefile contents could be overwritten!\n\n" + loadAndSaveOverwriteMessage)) {
@@ -2221,7 +2220,7 @@ namespace Renrimex.RAMDisk
 				}
 			}
 
-			if (!V44FeaturesVisible && (!LoadAtStartup && (FileSystem == FormatFileSystem.Fat16))) {
+			if (!V44FeaturesVisible && (!LoadAtStartup && (FileSystem == FormatFileSystem.FAT))) {
 				var info = FormatFileSystemInfo.FromFormatFileSystem(FileSystem);
 				if (DiskMegabytes < info.MinMegabytes) {
 					DiskMegabytes = info.MinMegabytes;
@@ -2351,7 +2350,7 @@ namespace Renrimex.RAMDisk
                             return;
 
                         if (V44FeaturesVisible) {
-                            if ((!processingStartup) && (StartupMode != StartupMode.CreateNewNtfsFormattedDisk)) {
+                            if ((!processingStartup) && (StartupMode != StartupMode.CreateNtfs)) {
                                 // Don't show this warning on startup
                                 ApplicationServices.ShowMessage("Image file does not exist", "The image file specified does not exist. A new, blank disk will be created. " + ((V42FeaturesVisible) ? ((AdvancedSettingsEnabled) ? "\n\nTo create a new image file, enable image save and configure the format settings as desired." : "\n\nTo create a new image file, choose a different startup option.") : ""));
                             }
@@ -2372,7 +2371,7 @@ namespace Renrimex.RAMDisk
                 if (!CheckForNonSystemDriveInImagePath())
                     return;
 
-                if (V44FeaturesVisible && StartupMode == StartupMode.CreateNewNtfsFormattedDisk)
+                if (V44FeaturesVisible && StartupMode == StartupMode.CreateNtfs)
                     return;
 
                 long imageMinimumLength = MinDiskMegabytes * (long)BytesPerMegabyte;
