@@ -12,7 +12,6 @@ namespace Renrimex.RAMDisk
     {
         private readonly RegistryKey _hive;
         private readonly string _subKeyPath;
-        private RegistryKey _key;
 
         /// <param name="keyPath">The key's path, starting with its hive: HKLM (HKEY_LOCAL_MACHINE) or HKCU (HKEY_CURRENT_USER)</param>
         public RegistryService(string keyPath)
@@ -39,14 +38,23 @@ namespace Renrimex.RAMDisk
         /// </summary>
         public bool IsAvailable
         {
-            get { return OpenKey() != null; }
+            get
+            {
+                using (var key = _hive.OpenSubKey(_subKeyPath))
+                {
+                    return key != null;
+                }
+            }
         }
 
         public void Flush()
         {
-            if (_key != null)
+            using (var key = _hive.OpenSubKey(_subKeyPath, true))
             {
-                _key.Flush();
+                if (key != null)
+                {
+                    key.Flush();
+                }
             }
         }
 
@@ -55,12 +63,18 @@ namespace Renrimex.RAMDisk
         /// </summary>
         public void SetDWord<T>(string name, T value)
         {
-            CreateKey().SetValue(name, unchecked((int)Convert.ToInt64(value, CultureInfo.InvariantCulture)), RegistryValueKind.DWord);
+            using (var key = _hive.CreateSubKey(_subKeyPath))
+            {
+                key.SetValue(name, unchecked((int)Convert.ToInt64(value, CultureInfo.InvariantCulture)), RegistryValueKind.DWord);
+            }
         }
 
         public void SetString(string name, string value)
         {
-            CreateKey().SetValue(name, value ?? string.Empty, RegistryValueKind.String);
+            using (var key = _hive.CreateSubKey(_subKeyPath))
+            {
+                key.SetValue(name, value ?? string.Empty, RegistryValueKind.String);
+            }
         }
 
         /// <summary>
@@ -68,8 +82,11 @@ namespace Renrimex.RAMDisk
         /// </summary>
         public T GetValue<T>(string name, T defaultValue)
         {
-            var key = OpenKey();
-            var value = key == null ? null : key.GetValue(name);
+            object value;
+            using (var key = _hive.OpenSubKey(_subKeyPath))
+            {
+                value = key == null ? null : key.GetValue(name);
+            }
             if (value == null)
             {
                 return defaultValue;
@@ -94,23 +111,11 @@ namespace Renrimex.RAMDisk
             return (T)Convert.ChangeType(value, typeof(T), CultureInfo.InvariantCulture);
         }
 
+        /// <summary>
+        /// Nothing is held: the key is opened for each read or write, as another part may delete and recreate it meanwhile
+        /// </summary>
         public void Dispose()
         {
-            if (_key != null)
-            {
-                _key.Close();
-                _key = null;
-            }
-        }
-
-        private RegistryKey OpenKey()
-        {
-            return _key ?? (_key = _hive.OpenSubKey(_subKeyPath, true));
-        }
-
-        private RegistryKey CreateKey()
-        {
-            return OpenKey() ?? (_key = _hive.CreateSubKey(_subKeyPath));
         }
     }
 }
