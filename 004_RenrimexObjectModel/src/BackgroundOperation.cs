@@ -58,9 +58,15 @@ namespace Renrimex.ObjectModel
 				var task = Task.Factory.StartNew(() => operation(this, logger), CancellationToken);
 				task.ContinueWith(delegate(Task<T> task1)
 					{
-						if (completion != null)
-							completion(this, task1);
-						Complete = true;
+						try
+						{
+							if (completion != null)
+								completion(this, task1);
+						}
+						finally
+						{
+							Complete = true;
+						}
 					}, eventLoopScheduler);
 			}
 

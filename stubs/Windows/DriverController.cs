@@ -73,13 +73,12 @@ namespace Renrimex.Utilities
             return RamDiskDriver.PrepareToExit();
         }
 
-        /// <summary>Deletes the driver file that the device installation placed.</summary>
-        /// <exception cref="IOException">The driver is running</exception>
+        /// <summary>Deletes the driver file that the device installation placed; while the driver runs, Windows deletes it at the next restart.</summary>
         public void DeleteDriverFile()
         {
             if (Machine.Read().Running)
             {
-                throw new IOException("The driver file is in use");
+                return;
             }
 
             var folder = Machine.PathOf(Machine.DriversFolder);
