@@ -4,6 +4,8 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using Microsoft.Win32;
+using Renrimex.RAMDisk.App;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -17,6 +19,19 @@ namespace Renrimex.RAMDisk.Tests
     public sealed class TestMachine : IDisposable
     {
         public static readonly string BinFolder = AppDomain.CurrentDomain.BaseDirectory;
+
+        /// <summary>The machine of the tests that compose the program in this process: Mono reads its registry's folder only once.</summary>
+        private static readonly Lazy<TestMachine> InProcess = new Lazy<TestMachine>(() =>
+        {
+            var machine = new TestMachine();
+            foreach (var variable in machine.Environment)
+            {
+                System.Environment.SetEnvironmentVariable(variable.Key, variable.Value);
+            }
+            System.Environment.CurrentDirectory = machine.Folder;
+            AppDomain.CurrentDomain.ProcessExit += (sender, e) => machine.Dispose();
+            return machine;
+        });
 
         public TestMachine()
         {
@@ -75,6 +90,22 @@ namespace Renrimex.RAMDisk.Tests
         public (int ExitCode, string Output, string Error) Run(params string[] args)
         {
             return Type(string.Empty, args);
+        }
+
+        /// <summary>
+        /// The program's parts, composed in this process as Program.Main composes them, on the in-process machine with the
+        /// driver removed and its settings deleted.
+        /// </summary>
+        public static Cli Compose()
+        {
+            var machine = InProcess.Value;
+            Registry.LocalMachine.DeleteSubKeyTree(@"SYSTEM\CurrentControlSet\Services\RAMDiskVE", false);
+            Directory.Delete(machine.State, true);
+            Directory.CreateDirectory(machine.State);
+            File.Delete(machine.ImagePath);
+            var cli = new Cli();
+            cli.Initialize();
+            return cli;
         }
 
         /// <summary>Writes a DWORD of the driver's Parameters into this machine's registry, as a saved setting.</summary>
