@@ -29,7 +29,7 @@ namespace Renrimex.RAMDisk.Tests
                 System.Environment.SetEnvironmentVariable(variable.Key, variable.Value);
             }
             System.Environment.CurrentDirectory = machine.Folder;
-            AppDomain.CurrentDomain.ProcessExit += (sender, e) => machine.Dispose();
+            AppDomain.CurrentDomain.DomainUnload += (sender, e) => machine.Dispose();
             return machine;
         });
 

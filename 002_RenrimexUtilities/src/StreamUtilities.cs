@@ -7,7 +7,7 @@ namespace Renrimex.Utilities
     public static class StreamUtilities
     {
         /// <summary> Reads a structure, laid out as in memory, from the stream's current position </summary>
-        /// <exception cref="EndOfStreamException"> The stream ends before the structure does </exception>
+        /// <remarks> Where the stream ends before the structure does, the rest of the structure is zero </remarks>
         public static T ReadStruct<T>(Stream stream) where T : struct
         {
             var buffer = new byte[Marshal.SizeOf(typeof(T))];
@@ -17,7 +17,7 @@ namespace Renrimex.Utilities
                 var count = stream.Read(buffer, read, buffer.Length - read);
                 if (count == 0)
                 {
-                    throw new EndOfStreamException();
+                    break;
                 }
                 read += count;
             }

@@ -34,7 +34,7 @@ namespace Renrimex.HardwareInfo
                 ref _instance,
                 ref _instanceInitialized,
                 ref _instanceLock,
-                () => new HWInfoImpl());
+                Create);
         }
 
         /// <summary>
@@ -49,7 +49,7 @@ namespace Renrimex.HardwareInfo
                     ref _instance,
                     ref _instanceInitialized,
                     ref _instanceLock,
-                    () => new HWInfoImpl());
+                    Create);
             }
         }
 
@@ -91,6 +91,34 @@ namespace Renrimex.HardwareInfo
                                             select (IProcessorInfo)new ProcessorInfoImpl(x)).ToList().AsReadOnly();
             _memoryModuleInfo = (from x in Enumerable.Range(0, CpuId.ReadNumberOfMemoryModules())
                                             select (IMemoryModuleInfo)new MemoryModuleInfoImpl(x)).ToList().AsReadOnly();
+        }
+
+        /// <summary>
+        /// Build the singleton; an initialization that fails leaves an instance that keeps the error and has no hardware facts.
+        /// </summary>
+        private static HWInfoImpl Create()
+        {
+            try
+            {
+                return new HWInfoImpl();
+            }
+            catch (Exception e)
+            {
+                return new HWInfoImpl(e);
+            }
+        }
+
+        private HWInfoImpl(Exception initError)
+        {
+            _initError = initError;
+
+            _systemInfo = new SystemInfoImpl(false, false);
+            _displayAdapterInfo = new List<IDisplayAdapterInfo>().AsReadOnly();
+            _processorInfo = new List<IProcessorInfo>().AsReadOnly();
+            _memoryModuleInfo = new List<IMemoryModuleInfo>().AsReadOnly();
+            _networkInterfaceInfo = new NetworkInterfaceInfoImpl(false);
+            _computerInfo = new ComputerSerialNoInfoImpl(false);
+            _graphicsCardInfo = new GraphicsInfoImpl(false);
         }
         private static HWInfoImpl _instance;
         private static bool _instanceInitialized;
@@ -201,12 +229,12 @@ namespace Renrimex.HardwareInfo
         #endregion
 
         #region Construction
-            public SystemInfoImpl(bool useCpuId)
+            public SystemInfoImpl(bool useCpuId, bool query = true)
             {
                 var guid = useCpuId ? CpuId.ReadSystemGuid() : null;
                 this.Guid = string.IsNullOrEmpty(guid) ? "" : guid;
-                this.SystemVolumeId = VolumeInfo.SystemVolumeInfo().SerialNumber;
-                this.SystemVolumeIdString = VolumeInfo.SystemVolumeInfo().SerialNumberString;
+                this.SystemVolumeId = query ? VolumeInfo.SystemVolumeInfo().SerialNumber : 0;
+                this.SystemVolumeIdString = query ? VolumeInfo.SystemVolumeInfo().SerialNumberString : "";
             }
         #endregion
 
@@ -233,13 +261,13 @@ namespace Renrimex.HardwareInfo
         #endregion
 
         #region Construction
-            public NetworkInterfaceInfoImpl()
+            public NetworkInterfaceInfoImpl(bool query = true)
             {
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM   Win32_NetworkAdapter WHERE  Manufacturer != 'Microsoft' AND NOT PNPDeviceID LIKE 'ROOT\\\\%'");
                 this.MACAddress = "";
                 this.otherMacAddresses = null;
 
-                if (searcher != null)
+                if (query && searcher != null)
                 {
                     IList<ManagementObject> mgmtObjs = (from p in searcher.Get().Cast<ManagementObject>() orderby Convert.ToUInt32(p.Properties["Index"].Value) select p).ToList();
 
@@ -314,12 +342,12 @@ namespace Renrimex.HardwareInfo
             }
 
         #region Construction
-            public GraphicsInfoImpl()
+            public GraphicsInfoImpl(bool query = true)
             {
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Videocontroller");
                     this.graphicsCardSerialNumber = "";
 
-                    if (searcher != null)
+                    if (query && searcher != null)
                     {
                         IList<ManagementObject> mgmtObjs = searcher.Get().Cast<ManagementObject>().ToList();
 
@@ -399,12 +427,12 @@ namespace Renrimex.HardwareInfo
             public string ComputerSerialNumber { get; private set; }
             
         #region Construction
-            public ComputerSerialNoInfoImpl()
+            public ComputerSerialNoInfoImpl(bool query = true)
             {
                 ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM  Win32_BIOS");
                     this.ComputerSerialNumber = "";
 
-                    if (searcher != null)
+                    if (query && searcher != null)
                     {
                         IList<ManagementObject> mgmtObjs = searcher.Get().Cast<ManagementObject>().ToList();
 
