@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Linq;
@@ -17,6 +18,7 @@ namespace Renrimex.ObjectModel
   public abstract class DataModelBase<TModel> : INotifyPropertyChanged, IDisposable where TModel : DataModelBase<TModel>
   {
     private static readonly DataModelMetadata<TModel> Metadata = new DataModelMetadata<TModel>();
+    private static readonly ConcurrentDictionary<string, List<string>> AffectedPathsCache = new ConcurrentDictionary<string, List<string>>();
 
     private readonly List<Listener> _listeners = new List<Listener>();
     private readonly List<string> _suspendedPaths = new List<string>();
@@ -146,19 +148,25 @@ namespace Renrimex.ObjectModel
 
     private void NotifyChanged(IEnumerable<string> changedPaths)
     {
-      var paths = new List<string>();
-      foreach (var path in changedPaths.SelectMany(p => new[] { p }.Concat(Metadata.DependenciesStartingWith(p))))
-      {
-        paths.AddRange(Metadata.KeyAndDependencies(path).Where(p => !paths.Contains(p)).ToList());
-      }
       if (Metadata.CheckValidators)
       {
-        paths.AddRange(new[] { "HasErrors", "Errors" }.SelectMany(Metadata.KeyAndDependencies).Where(p => !paths.Contains(p)).Distinct().ToList());
+        changedPaths = changedPaths.Concat(new[] { "HasErrors", "Errors" });
       }
-      foreach (var path in paths)
+      foreach (var path in changedPaths.SelectMany(AffectedPaths).Distinct().ToList())
       {
         ProcessPropertyChanged(path);
       }
+    }
+
+    /// <summary>
+    /// The path and everything that depends on it or on a path below it, each once, nearest first; the metadata
+    /// doesn't change, so each path's answer is kept
+    /// </summary>
+    private static IEnumerable<string> AffectedPaths(string path)
+    {
+      return AffectedPathsCache.GetOrAdd(
+        path,
+        p => new[] { p }.Concat(Metadata.DependenciesStartingWith(p)).SelectMany(Metadata.KeyAndDependencies).Distinct().ToList());
     }
 
     public void Dispose()

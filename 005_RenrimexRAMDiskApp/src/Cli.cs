@@ -28,7 +28,6 @@ namespace Renrimex.RAMDisk.App
         private CompositionContainer _container;
         private List<ICommand> _commands;
         private ApplicationServices _applicationServices;
-        private bool _interactiveAllowed;
 
         /// <summary>
         ///     Installs the event loop that the models' background operations report to, and composes the program's parts.
@@ -56,7 +55,6 @@ namespace Renrimex.RAMDisk.App
         /// <param name="interactive">Whether a user at the console may be asked questions and may start an interactive session</param>
         public bool Run(string[] args, bool interactive = false)
         {
-            _interactiveAllowed = interactive;
             _applicationServices.UserCanAnswer = interactive;
             ShellViewModel.OnStartup(false);
             var result = args.Length == 0 ? DoCommand("help") : DoCommand(args[0], args.Skip(1).ToArray());
@@ -130,7 +128,7 @@ namespace Renrimex.RAMDisk.App
 
         public bool NonInteractive
         {
-            get { return !_interactiveAllowed; }
+            get { return !_applicationServices.UserCanAnswer; }
         }
 
         public IShellViewModel ShellViewModel
@@ -177,11 +175,12 @@ namespace Renrimex.RAMDisk.App
         public void ShowUsage()
         {
             SetStatus("Usage: {0} <command>\n\nCommands:", Branding.ExecutableName);
+            var width = Math.Max(WindowWidth - 25, 20);
             foreach (var command in _commands.Where(c => !c.Internal).OrderBy(c => c.Keyword))
             {
                 var names = string.Join(", ", new[] { command.Keyword }.Concat(command.Aliases).Distinct());
                 var note = command.InteractiveOnly ? " (interactive session only)" : command.ImmediateOnly ? " (not in an interactive session)" : "";
-                foreach (var row in StringUtilities.WordWrap(command.HelpText + note, Math.Max(WindowWidth - 25, 20)).Select((text, i) => new { text, i }))
+                foreach (var row in StringUtilities.WordWrap(command.HelpText + note, width).Select((text, i) => new { text, i }))
                 {
                     SetStatus("  {0,-20} {1}", row.i == 0 ? names : "", row.text);
                 }
