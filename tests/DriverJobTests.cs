@@ -47,7 +47,8 @@ namespace Renrimex.RAMDisk.Tests
                 Assert.Equal(Marker, ReadAt(machine.ImagePath, 1 << 20, Marker.Length));
 
                 start = machine.Run("start");
-                Assert.Contains("Loading disk image file...", start.Output);
+                Assert.Equal(0, start.ExitCode);
+                Assert.Contains("Renrimex RAMDisk driver started successfully", start.Output);
                 Assert.Equal(Marker, ReadAt(disk, 1 << 20, Marker.Length));
                 Assert.Equal(0, machine.Run("stop").ExitCode);
             }
