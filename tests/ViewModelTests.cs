@@ -67,7 +67,7 @@ namespace Renrimex.RAMDisk.Tests
             viewModel.DiskLabel = "SCRATCH";
             viewModel.ImagePath = "/tmp/scratch.img";
 
-            Assert.Equal(new object[] { 20u, FormatBootSector.Minimal, "R:", true, "SCRATCH", "/tmp/scratch.img", FormatFileSystem.Unformatted },
+            Assert.Equal(new object[] { 20u, FormatBootSector.Minimal, "R:", true, "SCRATCH", "/tmp/scratch.img", FormatFileSystem.NTFS },
                 new object[] { volume.DiskMegabytes, volume.BootSector, volume.DriveLetter, volume.SetDiskLabel, volume.DiskLabel, volume.ImagePath, volume.FileSystem });
             Assert.Equal("Store Image at", viewModel.LabelStringFromImage);
             Assert.True(viewModel.FormatOptionsEnabled && viewModel.EditDiskLabelEnabled && viewModel.EditDriveLetterEnabled);
@@ -288,7 +288,13 @@ namespace Renrimex.RAMDisk.Tests
 
             viewModel.StartupMode = StartupMode.CreateNtfs;
             Assert.Equal(StartupMode.CreateNtfs, viewModel.StartupMode);
-            Assert.Equal(FormatFileSystem.Unformatted, volume.FileSystem);
+            Assert.Equal(FormatFileSystem.NTFS, volume.FileSystem);
+            viewModel.Save.Execute(null);
+            Assert.Equal("3", Saved("UserDiskFormat"));
+            viewModel.FileSystem = FormatFileSystem.exFAT;
+            viewModel.SetDiskLabel = true;
+            viewModel.DiskLabel = "LBL";
+            Assert.True(viewModel.Save.CanExecute(null));
             viewModel.StartupMode = StartupMode.LoadImageFile;
             Assert.Equal(StartupMode.LoadImageFile, viewModel.StartupMode);
             Assert.True(volume.LoadAtStartup);

@@ -317,6 +317,7 @@ namespace Renrimex.RAMDisk
                 case FormatFileSystem.FAT:
                 case FormatFileSystem.FAT32:
                 case FormatFileSystem.VFAT:
+                case FormatFileSystem.exFAT:
                     encoding = Encoding.Default;
                     limit = 11;
                     validityTest = IsValidFatChar;

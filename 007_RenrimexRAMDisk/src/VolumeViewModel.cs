@@ -1287,7 +1287,7 @@ namespace Renrimex.RAMDisk
                     }
 
                     if (V44FeaturesVisible) {
-                        FileSystem = OldFileSystem = FormatFileSystem.Unformatted;
+                        FileSystem = OldFileSystem = FormatFileSystem.NTFS;
                     }
 
                     LoadInBackground = LoadInBackgroundSupported;
@@ -1858,7 +1858,7 @@ namespace Renrimex.RAMDisk
                     case StartupMode.CreateNtfs:
                         if (V44FeaturesVisible) {
                             _startupMode = StartupMode.CreateNtfs;
-                            FileSystem = FormatFileSystem.Unformatted;
+                            FileSystem = FormatFileSystem.NTFS;
                             OnPropertyChanged(() => StartupMode);
                         }
                         else {
