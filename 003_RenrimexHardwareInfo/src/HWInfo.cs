@@ -57,8 +57,7 @@ namespace Renrimex.HardwareInfo
         {
             if (!SecurityUtilities.IsAdministrator())
             {
-                _initError = new SecurityException("Adminstrator rights required");
-                return;
+                throw new SecurityException("Adminstrator rights required");
             }
 
             try
@@ -263,18 +262,20 @@ namespace Renrimex.HardwareInfo
         #region Construction
             public NetworkInterfaceInfoImpl(bool query = true)
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM   Win32_NetworkAdapter WHERE  Manufacturer != 'Microsoft' AND NOT PNPDeviceID LIKE 'ROOT\\\\%'");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM   Win32_NetworkAdapter WHERE  Manufacturer != 'Microsoft' AND NOT PNPDeviceID LIKE 'ROOT\\\\%'");
                 this.MACAddress = "";
                 this.otherMacAddresses = null;
 
                 if (query && searcher != null)
                 {
-                    IList<ManagementObject> mgmtObjs = (from p in searcher.Get().Cast<ManagementObject>() orderby Convert.ToUInt32(p.Properties["Index"].Value) select p).ToList();
+                    using ManagementObjectCollection found = searcher.Get();
+                    IList<ManagementObject> mgmtObjs = (from p in found.Cast<ManagementObject>() orderby Convert.ToUInt32(p.Properties["Index"].Value) select p).ToList();
 
                     if (mgmtObjs != null)
                     {
                         foreach (ManagementObject mgmtObj in mgmtObjs)
                         {
+                            using ManagementObject adapter = mgmtObj;
                             foreach (PropertyData pd in mgmtObj.Properties)
                             {
                                 if (pd.Name.Equals("MACAddress", StringComparison.OrdinalIgnoreCase))
@@ -344,12 +345,13 @@ namespace Renrimex.HardwareInfo
         #region Construction
             public GraphicsInfoImpl(bool query = true)
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Videocontroller");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Videocontroller");
                     this.graphicsCardSerialNumber = "";
 
                     if (query && searcher != null)
                     {
-                        IList<ManagementObject> mgmtObjs = searcher.Get().Cast<ManagementObject>().ToList();
+                        using ManagementObjectCollection found = searcher.Get();
+                        IList<ManagementObject> mgmtObjs = found.Cast<ManagementObject>().ToList();
 
                         try{
                         if (mgmtObjs != null)
@@ -429,12 +431,13 @@ namespace Renrimex.HardwareInfo
         #region Construction
             public ComputerSerialNoInfoImpl(bool query = true)
             {
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM  Win32_BIOS");
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM  Win32_BIOS");
                     this.ComputerSerialNumber = "";
 
                     if (query && searcher != null)
                     {
-                        IList<ManagementObject> mgmtObjs = searcher.Get().Cast<ManagementObject>().ToList();
+                        using ManagementObjectCollection found = searcher.Get();
+                        IList<ManagementObject> mgmtObjs = found.Cast<ManagementObject>().ToList();
 
                         if (mgmtObjs != null)
                         {
