@@ -70,6 +70,8 @@ namespace Renrimex.RAMDisk.Tests
 
             public ICommand Reset => CommandFor(p => p.Reset, c => c.WithAction(() => Count = 0).CanExecute(() => CanReset));
 
+            public ICommand Clear => CommandFor(p => p.Clear, c => c.WithAction(() => Count = 0).CanExecute(() => CanReset));
+
             public IDisposable Suspend() => SuspendPropertyNotifications();
 
             public string this[string columnName] => ColumnError(columnName);
@@ -92,11 +94,12 @@ namespace Renrimex.RAMDisk.Tests
             var names = Record(parent);
             var canExecuteChanged = 0;
             parent.Reset.CanExecuteChanged += (s, e) => canExecuteChanged++;
+            parent.Clear.CanExecuteChanged += (s, e) => canExecuteChanged += 10;
 
             parent.Count = 3;
             Assert.Contains("Count", names);
             Assert.Contains("Double", names);
-            Assert.Equal(1, canExecuteChanged);
+            Assert.Equal(11, canExecuteChanged);
             Assert.True(parent.Reset.CanExecute(null));
             parent.Reset.Execute(null);
             Assert.Equal(0, parent.Count);

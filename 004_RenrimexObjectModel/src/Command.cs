@@ -23,7 +23,7 @@ namespace Renrimex.ObjectModel
 
 		public override bool CanExecute(object parameter)
 		{
-			return CanExecute(_canExecute != null && _canExecute());
+			return CanExecute(_canExecute == null || _canExecute());
 		}
 	}
 }

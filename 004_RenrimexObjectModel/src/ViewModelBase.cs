@@ -14,19 +14,22 @@ namespace Renrimex.ObjectModel
   public class ViewModelBase<TModel> : DataModelBase<TModel> where TModel : ViewModelBase<TModel>
   {
     private readonly Dictionary<string, CommandBase> _commands = new Dictionary<string, CommandBase>();
-    private readonly Dictionary<string, CommandBase> _raisesCanExecute = new Dictionary<string, CommandBase>();
+    private readonly Dictionary<string, List<CommandBase>> _raisesCanExecute = new Dictionary<string, List<CommandBase>>();
 
     protected override void ProcessPropertyChanged(string propertyPath)
     {
       // Raise CanExecuteChanged, if this dependency is registered
       base.ProcessPropertyChanged(propertyPath);
-      CommandBase command;
-      if (!_raisesCanExecute.TryGetValue(propertyPath, out command))
+      List<CommandBase> commands;
+      if (!_raisesCanExecute.TryGetValue(propertyPath, out commands))
       {
         return;
       }
-      Logger?.Trace("{0}.OnCanExecuteChanged()", command.Name);
-      command.OnCanExecuteChanged();
+      foreach (var command in commands)
+      {
+        Logger?.Trace("{0}.OnCanExecuteChanged()", command.Name);
+        command.OnCanExecuteChanged();
+      }
     }
 
     protected CommandBase CommandFor(Expression<Func<TModel, ICommand>> commandProperty, Func<CommandBuilder, CommandBuilder> buildOptions)
@@ -58,7 +61,12 @@ namespace Renrimex.ObjectModel
 
     private void RegisterCanExecuteProperty(string propertyPath, CommandBase command)
     {
-      _raisesCanExecute[propertyPath] = command;
+      List<CommandBase> commands;
+      if (!_raisesCanExecute.TryGetValue(propertyPath, out commands))
+      {
+        _raisesCanExecute[propertyPath] = commands = new List<CommandBase>();
+      }
+      commands.Add(command);
     }
 
     protected class CommandBuilder
