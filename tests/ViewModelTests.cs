@@ -84,6 +84,11 @@ namespace Renrimex.RAMDisk.Tests
             Assert.True(volume.LoadAtStartup);
             Assert.Equal("From Image", viewModel.LabelStringFromImage);
             Assert.False(viewModel.LoadInBackgroundEnabled);
+
+            viewModel.AdvancedSettingsEnabled = true;
+            Assert.Equal(FormatBootSector.Minimal, volume.BootSector);
+            viewModel.AdvancedSettingsEnabled = false;
+            Assert.Equal(FormatBootSector.Full, volume.BootSector);
         }
 
         [Fact]

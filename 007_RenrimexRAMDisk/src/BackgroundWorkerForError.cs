@@ -196,6 +196,7 @@ namespace Renrimex.RAMDisk
         {
             System.Timers.Timer _timer = new System.Timers.Timer(8000);
             _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
+            _timer.AutoReset = false;
             _timer.Enabled = true;
         }
 

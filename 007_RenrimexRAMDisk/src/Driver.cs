@@ -74,7 +74,14 @@ namespace Renrimex.RAMDisk
       this._timer = new Timer(
         _ =>
           {
-            this.UpdateServiceStatus();
+            try
+            {
+              this.UpdateServiceStatus();
+            }
+            catch (Exception)
+            {
+              // logged by UpdateServiceStatus; the next tick tries again
+            }
           },
         null,
         0,
@@ -163,6 +170,7 @@ namespace Renrimex.RAMDisk
       catch (KeyNotFoundException exception)
       {
         this.Logger.InfoException("Unable to load active settings", exception);
+        this.ActiveSettingsAvailable = false;
       }
     }
 
@@ -558,6 +566,7 @@ namespace Renrimex.RAMDisk
       if (!this.IsStarted)
       {
         progress.ReportProgress(0, "Driver not started", alwaysSkipWait: true);
+        return DriverTaskStatus.NotTested;
       }
 
       return this.SaveImageNowExecuteUnchecked(progress, saveLocation);

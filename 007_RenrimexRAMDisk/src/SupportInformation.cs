@@ -114,7 +114,7 @@ namespace Renrimex.RAMDisk
             {
                 foreach (var entry in EventLogEntries)
                 {
-                    stream.WriteLine("Time:    {0}", entry.TimeGenerated.ToString("r", provider));
+                    stream.WriteLine("Time:    {0}", entry.TimeGenerated.ToUniversalTime().ToString("r", provider));
                     stream.WriteLine("Type:    {0}", entry.EntryType);
                     stream.WriteLine("Source:  {0}", entry.Source);
                     var prefix = "Message:";
@@ -197,7 +197,7 @@ namespace Renrimex.RAMDisk
                         break;
                     case RegistryValueKind.MultiString:
                         var strings = (string[])value;
-                        valueStr = "hex(7):" + string.Join(",", strings.Select(EncodeString)) + ",00,00,00,00";
+                        valueStr = "hex(7):" + string.Concat(strings.Select(s => EncodeString(s) + ",")) + "00,00,00,00";
                         break;
                     case RegistryValueKind.Binary:
                         valueStr = "hex:" + EncodeBytes((byte[])value);
@@ -305,7 +305,7 @@ namespace Renrimex.RAMDisk
         {
             return new TupleList<string, string>
                 {
-                    { "Date", DateTime.Now.ToString("r", provider) },
+                    { "Date", DateTime.UtcNow.ToString("r", provider) },
                     { "Product", Branding.BrandedAppName },
                     { "Version", Branding.AppVersionString },
                     { "OS Version", Environment.OSVersion.ToString() },
@@ -373,7 +373,7 @@ namespace Renrimex.RAMDisk
         {
             try
             {
-                using (var source = new FileStream(sourcePath, FileMode.Open, FileAccess.Read))
+                using (var source = new FileStream(sourcePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     var target = NewPart(package, pathInPackage, contentType);
                     using (var stream = target.GetStream())
@@ -384,7 +384,7 @@ namespace Renrimex.RAMDisk
                     return true;
                 }
             }
-            catch (FileNotFoundException)
+            catch (Exception e) when (e is FileNotFoundException || e is DirectoryNotFoundException || e is UnauthorizedAccessException)
             {
                 return false;
             }

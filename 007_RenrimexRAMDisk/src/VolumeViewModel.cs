@@ -857,6 +857,7 @@ namespace Renrimex.RAMDisk
 					ApplicationSettings = null;
                     EventLogScanner = null;
                     BackgroundTaskProgress = null;
+                    _clearStatusTimer?.Dispose();
 
                     _disposed = true;
                 }
@@ -1660,7 +1661,7 @@ namespace Renrimex.RAMDisk
             set {
                 ApplicationSettings.AdvancedSettingsEnabled = value;
                 ApplicationSettings.AdvancedSettingsConfigured = true;
-                if (value)
+                if (!value)
                     SimplifySettings();
             }
 		}
@@ -1915,8 +1916,7 @@ namespace Renrimex.RAMDisk
         {
             if (FileSystemsSupported.Contains(FormatFileSystem.NTFS)) {
                 if (!startupModes.Contains(StartupMode.CreateNtfs))
-                    startupModes.Insert(StartupModes.IndexOf(StartupMode.CreateFat),
-                        StartupMode.CreateNtfs);
+                    startupModes.Insert(0, StartupMode.CreateNtfs);
             }
             else {
                 startupModes.Remove(StartupMode.CreateNtfs);
@@ -2474,7 +2474,7 @@ namespace Renrimex.RAMDisk
                 Volume.FindAndFormatNewDisk = false;
 
                 string systemDrive = Environment.GetEnvironmentVariable("SystemDrive");
-                string imagePathDrive = Path.GetPathRoot(ImagePath);
+                string imagePathDrive = Path.GetPathRoot(Path.GetFullPath(ImagePath));
                 if ((systemDrive != null) && (imagePathDrive != null)) {
                     imagePathDrive = imagePathDrive.Substring(0, 2);
                     systemDrive = systemDrive.Substring(0, 2);
