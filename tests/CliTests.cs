@@ -64,12 +64,13 @@ namespace Renrimex.RAMDisk.Tests
         {
             using (var machine = new TestMachine())
             {
-                var session = machine.Type("status\n\"help\"\ninteractive\nexit\nstatus\n", "interactive");
+                var session = machine.Type("status\n\"help\"\n\"\ninteractive\nexit\nstatus\n", "interactive");
 
                 Assert.Equal(0, session.ExitCode);
                 Assert.Contains("RAMDisk> Renrimex RAMDisk driver is stopped", session.Output);
                 Assert.Contains("Usage: RAMDisk.exe <command>", session.Output);
                 Assert.Contains("interactive is not available in an interactive session", session.Error);
+                Assert.DoesNotContain("Unknown command", session.Error);
                 Assert.Equal(1, session.Output.Split(new[] { "driver is stopped" }, System.StringSplitOptions.None).Length - 1);
             }
         }

@@ -77,7 +77,7 @@ namespace Renrimex.RAMDisk.Commands
                 pnputil.Start();
                 var dic = new Dictionary<string, string>();
                 string line;
-                while ((line = pnputil.StandardOutput.ReadLine()) != null)
+                while ((line = pnputil.StandardOutput.ReadLine() ?? (dic.Count > 0 ? "" : null)) != null)
                 {
                     line = line.Trim();
                     var m = Regex.Match(line, "^(\\w+(?: \\w+)*) :\\s*(.*)$");

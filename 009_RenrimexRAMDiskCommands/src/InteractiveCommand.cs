@@ -30,7 +30,8 @@ namespace Renrimex.RAMDisk.Commands
                     if (line.Equals("\x04", StringComparison.Ordinal))
                         line = "exit";
                     var e = Parse(line).GetEnumerator();
-                    e.MoveNext();
+                    if (!e.MoveNext())
+                        continue;
                     var command = e.Current;
                     var list = new List<string>();
                     while (e.MoveNext())
