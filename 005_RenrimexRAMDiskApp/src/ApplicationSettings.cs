@@ -160,7 +160,7 @@ namespace Renrimex.RAMDisk.App
 
         public void PromotionOffered(string signature)
         {
-            Properties.Settings.Default.PromotionsOffered.Add(signature);
+            PromotionsOffered.Add(signature);
             Properties.Settings.Default.Save();
             OnPropertyChanged(() => PromotionsOffered);
         }
