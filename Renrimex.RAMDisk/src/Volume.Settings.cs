@@ -342,8 +342,8 @@ namespace Renrimex.RAMDisk
                 return string.Format(CultureInfo.InvariantCulture, "Disk Label too long (limit is {0} characters)", limit);
             }
 
-            var characters = encoding.GetBytes(DiskLabel);
-            var roundTripped = encoding.GetString(characters);
+            var bytes = encoding.GetBytes(DiskLabel);
+            var roundTripped = encoding.GetString(bytes);
 
             for (int i = 0; i < roundTripped.Length; ++i)
             {
