@@ -116,7 +116,7 @@ namespace Renrimex.RAMDisk
         /// <param name="e"></param>
         private void backgroundWorker_DoWork(object Sender, DoWorkEventArgs e)
         {
-            IntPtr wh1 = IntPtr.Zero;
+            IntPtr dialog = IntPtr.Zero;
 
             while (true)
             {
@@ -133,43 +133,43 @@ namespace Renrimex.RAMDisk
                     string lpClassName = "#32770";
                     string lpWindowName = "Microsoft Windows";
 
-                    wh1 = FindWindow(lpClassName, lpWindowName);
+                    dialog = FindWindow(lpClassName, lpWindowName);
 
-                    if (wh1 != IntPtr.Zero)
+                    if (dialog != IntPtr.Zero)
                     {
                         string lpszClass = "DirectUIHWND";
                         string lpszWindow = "";
-                        IntPtr wh2 = FindWindowEx(wh1, IntPtr.Zero, lpszClass, lpszWindow);
-                        if (wh2 != IntPtr.Zero)
+                        IntPtr directUi = FindWindowEx(dialog, IntPtr.Zero, lpszClass, lpszWindow);
+                        if (directUi != IntPtr.Zero)
                         {
                             string lpszClass1 = "CtrlNotifySink";
                             string lpszWindow1 = "";
-                            IntPtr wh5 = FindWindowEx(wh2, IntPtr.Zero, lpszClass1, lpszWindow1);
+                            IntPtr sink1 = FindWindowEx(directUi, IntPtr.Zero, lpszClass1, lpszWindow1);
 
-                            if (wh5 != IntPtr.Zero)
+                            if (sink1 != IntPtr.Zero)
                             {
-                                IntPtr wh4 = FindWindowEx(wh2, wh5, lpszClass1, lpszWindow1);
-                                if (wh4 != IntPtr.Zero)
+                                IntPtr sink2 = FindWindowEx(directUi, sink1, lpszClass1, lpszWindow1);
+                                if (sink2 != IntPtr.Zero)
                                 {
-                                    IntPtr wh8 = FindWindowEx(wh2, wh4, lpszClass1, lpszWindow1);
-                                    if (wh8 != IntPtr.Zero)
+                                    IntPtr sink3 = FindWindowEx(directUi, sink2, lpszClass1, lpszWindow1);
+                                    if (sink3 != IntPtr.Zero)
                                     {
-                                        IntPtr wh6 = FindWindowEx(wh2, wh8, lpszClass1, lpszWindow1);
-                                        if (wh6 != IntPtr.Zero)
+                                        IntPtr sink4 = FindWindowEx(directUi, sink3, lpszClass1, lpszWindow1);
+                                        if (sink4 != IntPtr.Zero)
                                         {
-                                            IntPtr wh7 = FindWindowEx(wh2, wh6, lpszClass1, lpszWindow1);
-                                            if (wh7 != IntPtr.Zero)
+                                            IntPtr sink5 = FindWindowEx(directUi, sink4, lpszClass1, lpszWindow1);
+                                            if (sink5 != IntPtr.Zero)
                                             {
-                                                IntPtr wh11 = FindWindowEx(wh2, wh7, lpszClass1, lpszWindow1);
-                                                if (wh11 != IntPtr.Zero)
+                                                IntPtr sink6 = FindWindowEx(directUi, sink5, lpszClass1, lpszWindow1);
+                                                if (sink6 != IntPtr.Zero)
                                                 {
-                                                    IntPtr wh9 = FindWindowEx(wh2, wh11, lpszClass1, lpszWindow1);
-                                                    if (wh9 != IntPtr.Zero)
+                                                    IntPtr sink7 = FindWindowEx(directUi, sink6, lpszClass1, lpszWindow1);
+                                                    if (sink7 != IntPtr.Zero)
                                                     {
                                                         string lpszClass3 = "Button";
                                                         string lpszWindow3 = "Format Disk";
-                                                        IntPtr wh10 = FindWindowEx(wh9, IntPtr.Zero, lpszClass3, lpszWindow3);
-                                                        if (wh10 != IntPtr.Zero)
+                                                        IntPtr formatButton = FindWindowEx(sink7, IntPtr.Zero, lpszClass3, lpszWindow3);
+                                                        if (formatButton != IntPtr.Zero)
                                                         {
                                                             break;
                                                         }
@@ -186,7 +186,7 @@ namespace Renrimex.RAMDisk
             }
 
             // Close the top level window. Cannot use WindowClose event trigger from inside.
-            SendMessage(wh1, WM_SYSCOMMAND, SC_CLOSE, 0);
+            SendMessage(dialog, WM_SYSCOMMAND, SC_CLOSE, 0);
         }
 
         /// <summary>
@@ -194,10 +194,10 @@ namespace Renrimex.RAMDisk
         /// </summary>
         private void StartEndTimer()
         {
-            System.Timers.Timer _timer = new System.Timers.Timer(8000);
-            _timer.Elapsed += new ElapsedEventHandler(_timer_Elapsed);
-            _timer.AutoReset = false;
-            _timer.Enabled = true;
+            System.Timers.Timer timer = new System.Timers.Timer(8000);
+            timer.Elapsed += new ElapsedEventHandler(timer_Elapsed);
+            timer.AutoReset = false;
+            timer.Enabled = true;
         }
 
         /// <summary>
@@ -205,7 +205,7 @@ namespace Renrimex.RAMDisk
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
-        void _timer_Elapsed(object sender, ElapsedEventArgs e)
+        void timer_Elapsed(object sender, ElapsedEventArgs e)
         {
             EndWorker();
         }

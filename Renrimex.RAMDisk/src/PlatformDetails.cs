@@ -114,8 +114,7 @@ namespace Renrimex.RAMDisk
             _upperMemoryAvailableMegabytes = 0;
             _useHighMemorySupported = false;
 
-            var info = new ComputerInfo();
-            _physicalMemoryMegabytes = (uint) (info.TotalPhysicalMemory/BytesPerMByte);
+            _physicalMemoryMegabytes = (uint) (new ComputerInfo().TotalPhysicalMemory/BytesPerMByte);
             Logger.Debug("High Mem Supported: {0}", _useHighMemorySupported);
             Logger.Debug("Physical Memory: {0} MB", PhysicalMemoryMegabytes);
             Logger.Debug("Upper Address Used: {0} MB", UpperAddressUsedMegabytes);
@@ -142,7 +141,7 @@ namespace Renrimex.RAMDisk
                     foreach (ManagementObject memoryChip in mc.GetInstances(opts))
                     {
                         foundSome = true;
-                        var chipBytes = (ulong) (memoryChip["Capacity"] is ulong ? (ulong) memoryChip["Capacity"] : 0);
+                        var chipBytes = memoryChip["Capacity"] is ulong ? (ulong) memoryChip["Capacity"] : 0;
                         Logger.Debug("CIM_PhysicalMemory {0} capacity {1}", memoryChip, chipBytes);
 
                         totalBytes += chipBytes;
@@ -151,8 +150,7 @@ namespace Renrimex.RAMDisk
 
                 if (!foundSome)
                 {
-                    var info = new ComputerInfo();
-                    totalBytes = info.TotalPhysicalMemory;
+                    totalBytes = new ComputerInfo().TotalPhysicalMemory;
                 }
 
                 return (uint) (totalBytes/BytesPerMByte);
@@ -164,13 +162,13 @@ namespace Renrimex.RAMDisk
             get
             {
                 ulong maxEndAddress = 0;
-                var searcher = new EnumerationOptions {EnumerateDeep = true};
+                var opts = new EnumerationOptions {EnumerateDeep = true};
                 var dma = new ManagementClass("Win32_DeviceMemoryAddress");
 
-                foreach (ManagementObject usedAddress in dma.GetInstances(searcher))
+                foreach (ManagementObject usedAddress in dma.GetInstances(opts))
                 {
                     var endAddress =
-                        (ulong) (usedAddress["EndingAddress"] is ulong ? (ulong) usedAddress["EndingAddress"] : 0);
+                        usedAddress["EndingAddress"] is ulong ? (ulong) usedAddress["EndingAddress"] : 0;
 
                     Logger.Debug("Win32_DeviceMemoryAddress {0} end {1}", usedAddress, endAddress);
 

@@ -17,7 +17,7 @@ namespace Renrimex.RAMDisk
 		private Uri _url;
 		private bool _preserveOffer;
 
-		public PromotionViewModel(IApplicationServices applicationServices, IPromotion args)
+		public PromotionViewModel(IApplicationServices applicationServices, IPromotion promotion)
 		{
 			_applicationServices = applicationServices;
 			Logger = ApplicationServices.LogManager.GetLogger(GetType());
@@ -25,45 +25,45 @@ namespace Renrimex.RAMDisk
 			AcceptLabel = "Accept";
 			DeclineLabel = "No Thanks";
 
-			switch (args.PromotionType)
+			switch (promotion.PromotionType)
 			{
 				case PromotionType.Message:
-					Logger.Info("Message \"{0}\" : {1}", args.Title, args.Body);
+					Logger.Info("Message \"{0}\" : {1}", promotion.Title, promotion.Body);
 
 					DeclineLabel = "OK";
 					PreserveOffer = false;
 
 					break;
 				case PromotionType.Offer:
-					Logger.Info("Offer \"{0}\" : {1} @ {2}", args.Title, args.Body, args.Url);
+					Logger.Info("Offer \"{0}\" : {1} @ {2}", promotion.Title, promotion.Body, promotion.Url);
 
-					Url = args.Url;
+					Url = promotion.Url;
 					PreserveOffer = true;
 
 					break;
 				case PromotionType.Promo:
-					Logger.Info("Promo \"{0}\" : {1} @ {2}", args.Title, args.Body, args.Url);
+					Logger.Info("Promo \"{0}\" : {1} @ {2}", promotion.Title, promotion.Body, promotion.Url);
 
-					Url = args.Url;
+					Url = promotion.Url;
 					PreserveOffer = true;
 
 					break;
 				case PromotionType.BuyNow:
-					Logger.Debug("BuyNow \"{0}\" : {1} @ {2}", args.Title, args.Body, args.Url);
+					Logger.Debug("BuyNow \"{0}\" : {1} @ {2}", promotion.Title, promotion.Body, promotion.Url);
 
 					AcceptLabel = "Buy Now";
-					Url = args.Url;
+					Url = promotion.Url;
 					PreserveOffer = false;
 
 					break;
 				default:
-					Logger.Warn("Got unknown promotion {0}", args.PromotionType);
+					Logger.Warn("Got unknown promotion {0}", promotion.PromotionType);
 					IsValid = false;
 					return;
 			}
 
-			Title = args.Title;
-			Body = args.Body;
+			Title = promotion.Title;
+			Body = promotion.Body;
 			IsValid = true;
 		}
 

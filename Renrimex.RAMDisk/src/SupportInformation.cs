@@ -43,7 +43,7 @@ namespace Renrimex.RAMDisk
 
             using (var package = Package.Open(filePath, FileMode.Create))
             {
-                var detailArray = ReportDetails(provider)
+                var details = ReportDetails(provider)
                     .Concat(LicenseDetails(provider, package))
                     .Concat(HardwareDetails(provider))
                     .Concat(AddLogs(package))
@@ -52,14 +52,14 @@ namespace Renrimex.RAMDisk
                     .Concat(AddEvents(provider, package))
                     .ToList();
 
-                var pathInPackage = NewPart(package, "report.txt", "text/plain");
-                using (var stream = new StreamWriter(pathInPackage.GetStream()))
+                var part = NewPart(package, "report.txt", "text/plain");
+                using (var stream = new StreamWriter(part.GetStream()))
                 {
-                    var maxLength = detailArray.Max(t => t.Item1.Length);
+                    var maxLength = details.Max(t => t.Item1.Length);
                     var format = "{0,-" + maxLength + "} : {1}";
-                    foreach (var details in detailArray)
+                    foreach (var detail in details)
                     {
-                        stream.WriteLine(format, details.Item1, details.Item2);
+                        stream.WriteLine(format, detail.Item1, detail.Item2);
                     }
                 }
             }
@@ -109,8 +109,8 @@ namespace Renrimex.RAMDisk
 
         private IEnumerable<Tuple<string, string>> AddEvents(IFormatProvider provider, Package package)
         {
-            var pathInPackage = NewPart(package, "EventLog.txt", "text/plain");
-            using (var stream = new StreamWriter(pathInPackage.GetStream()))
+            var part = NewPart(package, "EventLog.txt", "text/plain");
+            using (var stream = new StreamWriter(part.GetStream()))
             {
                 foreach (var entry in EventLogEntries)
                 {
@@ -139,8 +139,8 @@ namespace Renrimex.RAMDisk
         private IEnumerable<Tuple<string, string>> AddRegistry(Package package)
         {
             var zipPath = Branding.AppName + ".reg";
-            var pathInPackage = NewPart(package, zipPath, "text/plain");
-            using (var stream = new StreamWriter(pathInPackage.GetStream()))
+            var part = NewPart(package, zipPath, "text/plain");
+            using (var stream = new StreamWriter(part.GetStream()))
             {
                 stream.WriteLine("Windows Registry Editor Version 5.00");
                 stream.WriteLine();
@@ -339,24 +339,24 @@ namespace Renrimex.RAMDisk
 
         private static PackagePart NewPart(Package package, string partPath, string contentType)
         {
-            var pathInPackage = package.CreatePart(PackUriHelper.CreatePartUri(new Uri(partPath, UriKind.Relative)), contentType);
-            if (pathInPackage == null)
+            var part = package.CreatePart(PackUriHelper.CreatePartUri(new Uri(partPath, UriKind.Relative)), contentType);
+            if (part == null)
             {
                 throw new IOException("Unable to create " + partPath);
             }
 
-            return pathInPackage;
+            return part;
         }
 
         private static IEnumerable<Tuple<string, string>> AddFiles(Package package, string searchDirectory, string searchPattern, string packageDirectory, string label, string mimeType)
         {
-            var logDir = new DirectoryInfo(searchDirectory);
+            var directory = new DirectoryInfo(searchDirectory);
             var fileParts = new TupleList<string, string>();
-            if (logDir.Exists)
+            if (directory.Exists)
             {
                 var num = 1;
                 var partPaths =
-                    logDir.EnumerateFiles(searchPattern)
+                    directory.EnumerateFiles(searchPattern)
                           .Select(file => new { file, path = packageDirectory == null ? file.Name : Path.Combine(packageDirectory, file.Name) })
                           .Where(b => AddFile(package, b.path, b.file.FullName, mimeType))
                           .Select(b => b.path);

@@ -1476,7 +1476,7 @@ namespace Renrimex.RAMDisk
 		string IDataErrorInfo.this[string columnName]
 		{
 			get {
-				string volumeError = ((IDataErrorInfo)Volume)[columnName];
+				string volumeError = Volume[columnName];
 				if (!string.IsNullOrEmpty(volumeError)) {
 					return volumeError;
 				}
@@ -1486,7 +1486,7 @@ namespace Renrimex.RAMDisk
 					return LoadImageError;
 				}
 
-                return ((IDataErrorInfo)Driver)[columnName];
+                return Driver[columnName];
 			}
 		}
 
@@ -1500,7 +1500,7 @@ namespace Renrimex.RAMDisk
         /// Gets a value indicating whether this object has errors
         /// </summary>
 		[DependsOn(nameof(LoadImageError))]
-        public override bool HasErrors => !string.IsNullOrEmpty(LoadImageError) || ((IExtendedErrorInfo)Driver).HasErrors || ((IExtendedErrorInfo)Volume).HasErrors;
+        public override bool HasErrors => !string.IsNullOrEmpty(LoadImageError) || Driver.HasErrors || Volume.HasErrors;
 
         /// <summary>
         /// Gets a sequence of errors for this view model
@@ -1996,7 +1996,7 @@ namespace Renrimex.RAMDisk
             }
             private set {
                 if (!string.IsNullOrEmpty(value)) {
-                    ClearStatusTimer.Change(LongRunningCommandActive ? -1 : DefaultStatusDisplayTime, -1);
+                    ClearStatusTimer.Change(LongRunningCommandActive ? Timeout.Infinite : DefaultStatusDisplayTime, Timeout.Infinite);
                 }
 
                 if (value == _statusText) {
@@ -2041,7 +2041,7 @@ namespace Renrimex.RAMDisk
 	            AddListener(_backgroundTaskProgress, () => BackgroundTaskProgress);
 
 	            if (value == null) {
-		            ClearStatusTimer.Change(DefaultStatusDisplayTime, -1);
+		            ClearStatusTimer.Change(DefaultStatusDisplayTime, Timeout.Infinite);
 	            }
 	            else {
 		            OnBackgroundTasksChanged(_backgroundTaskProgress, true);
@@ -2314,7 +2314,7 @@ namespace Renrimex.RAMDisk
             if ((LoadImageError != null) && (!bRestoreDefaults))
                 return;
 
-            if ((!String.IsNullOrEmpty(((IDataErrorInfo)Volume)["ImagePath"])) || (!_started) ||
+            if ((!String.IsNullOrEmpty(Volume["ImagePath"])) || (!_started) ||
                 (isSaveModeUpdateInProgress) || ((!LoadAtStartup) && (HaveFormatSettingsChanged())) ||
                    (License.IsLicenseUpdateInProgress || ((V44FeaturesVisible) && (LoadAtStartup) && (HaveFormatSettingsChanged()))))
                     return;
