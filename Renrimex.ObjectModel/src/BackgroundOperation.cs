@@ -28,8 +28,7 @@ namespace Renrimex.ObjectModel
 		/// <param name="logger">Logger to be passed around to client methods</param>
 		public static IProgress Start<T>(Func<IReportProgress, IFormalLogger, T> operation, Action<IReportProgress, Task<T>> completion, IFormalLogger logger)
 		{
-			var backgroundOperation = new TypedBackgroundOperation<T>(operation, completion, logger, DefaultUpdateInterval);
-			return backgroundOperation;
+			return new TypedBackgroundOperation<T>(operation, completion, logger, DefaultUpdateInterval);
 		}
 
 		/// <summary>
@@ -56,12 +55,12 @@ namespace Renrimex.ObjectModel
 				_stopwatch = new Stopwatch();
 				_stopwatch.Start();
 				var task = Task.Factory.StartNew(() => operation(this, logger), CancellationToken);
-				task.ContinueWith(delegate(Task<T> task1)
+				task.ContinueWith(delegate(Task<T> completedTask)
 					{
 						try
 						{
 							if (completion != null)
-								completion(this, task1);
+								completion(this, completedTask);
 						}
 						finally
 						{

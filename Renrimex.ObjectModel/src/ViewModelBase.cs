@@ -40,7 +40,7 @@ namespace Renrimex.ObjectModel
       if (!_commands.TryGetValue(propertyName, out existing))
       {
         // No cached copy, build and cache one
-        _commands[propertyName] = existing = buildOptions(new CommandBuilder((TModel)(object)this, commandProperty.ToPropertyPath()));
+        _commands[propertyName] = existing = buildOptions(new CommandBuilder((TModel)this, commandProperty.ToPropertyPath()));
       }
       return existing;
     }
@@ -54,7 +54,7 @@ namespace Renrimex.ObjectModel
       if (!_commands.TryGetValue(propertyName, out existing))
       {
         // No cached copy, build and cache one
-        _commands[propertyName] = existing = buildOptions(new CommandBuilder<T>((TModel)(object)this, commandProperty.ToPropertyPath()));
+        _commands[propertyName] = existing = buildOptions(new CommandBuilder<T>((TModel)this, commandProperty.ToPropertyPath()));
       }
       return existing;
     }

@@ -84,8 +84,8 @@ namespace Renrimex.ObjectModel.Metadata
         return;
       }
 
-      var dependenciesOn = method.GetCustomAttributes(typeof(ChangeHandlerAttribute), false).Cast<ChangeHandlerAttribute>();
-      foreach (var path in dependenciesOn.SelectMany((dependency => dependency.SourcePaths)).SelectMany(ExpandWildcards))
+      var changeHandlers = method.GetCustomAttributes(typeof(ChangeHandlerAttribute), false).Cast<ChangeHandlerAttribute>();
+      foreach (var path in changeHandlers.SelectMany((changeHandler => changeHandler.SourcePaths)).SelectMany(ExpandWildcards))
       {
         // This dependency is on method
         RegisterChangeHandler(path, method);
