@@ -75,25 +75,25 @@ namespace Renrimex.RAMDisk.Commands
                                              })
             {
                 pnputil.Start();
-                var dic = new Dictionary<string, string>();
+                var fields = new Dictionary<string, string>();
                 string line;
-                while ((line = pnputil.StandardOutput.ReadLine() ?? (dic.Count > 0 ? "" : null)) != null)
+                while ((line = pnputil.StandardOutput.ReadLine() ?? (fields.Count > 0 ? "" : null)) != null)
                 {
                     line = line.Trim();
-                    var m = Regex.Match(line, "^(\\w+(?: \\w+)*) :\\s*(.*)$");
-                    if (m.Success)
+                    var match = Regex.Match(line, "^(\\w+(?: \\w+)*) :\\s*(.*)$");
+                    if (match.Success)
                     {
-                        dic[m.Groups[1].ToString().Trim()] = m.Groups[2].ToString().Trim();
+                        fields[match.Groups[1].ToString().Trim()] = match.Groups[2].ToString().Trim();
                     }
                     else
                     {
                         string value;
                         string name;
-                        if (dic.TryGetValue("Driver package provider", out name) && name == "Renrimex, Inc." && dic.TryGetValue("Class", out value) && ((value == "Renrimex RAMDisk Devices") || (value == "Unknown driver class")) && dic.TryGetValue("Published name", out name))
+                        if (fields.TryGetValue("Driver package provider", out name) && name == "Renrimex, Inc." && fields.TryGetValue("Class", out value) && ((value == "Renrimex RAMDisk Devices") || (value == "Unknown driver class")) && fields.TryGetValue("Published name", out name))
                         {
                             names.Add(name);
                         }
-                        dic.Clear();
+                        fields.Clear();
                     }
                 }
                 pnputil.Close();

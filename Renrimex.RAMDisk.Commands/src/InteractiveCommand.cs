@@ -29,16 +29,16 @@ namespace Renrimex.RAMDisk.Commands
                         continue;
                     if (line.Equals("\x04", StringComparison.Ordinal))
                         line = "exit";
-                    var e = Parse(line).GetEnumerator();
-                    if (!e.MoveNext())
+                    var words = Parse(line).GetEnumerator();
+                    if (!words.MoveNext())
                         continue;
-                    var command = e.Current;
-                    var list = new List<string>();
-                    while (e.MoveNext())
+                    var command = words.Current;
+                    var arguments = new List<string>();
+                    while (words.MoveNext())
                     {
-                        list.Add(e.Current);
+                        arguments.Add(words.Current);
                     }
-                    Host.DoCommand(command, list.ToArray());
+                    Host.DoCommand(command, arguments.ToArray());
                 }
                 return true;
             }

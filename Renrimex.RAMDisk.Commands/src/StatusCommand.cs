@@ -16,7 +16,7 @@ namespace Renrimex.RAMDisk.Commands
         {
             var vm = Host.ShellViewModel;
             var driver = Host.Driver;
-            var dc = Host.ApplicationServices.DriverController;
+            var driverController = Host.ApplicationServices.DriverController;
             var sb = new StringBuilder();
             if (driver.IsStopped)
             {
@@ -28,13 +28,12 @@ namespace Renrimex.RAMDisk.Commands
             }
             else
             {
-                sb.AppendFormat("{0} driver is {1}", Host.Branding.BrandedAppName, dc.Status);
+                sb.AppendFormat("{0} driver is {1}", Host.Branding.BrandedAppName, driverController.Status);
             }
             if (vm.Volume.HasErrors)
             {
                 sb.AppendLine("\n\nSome parameters are invalid:");
-                var ws = Host.WindowWidth - 5;
-                foreach (var row in StringUtilities.WordWrap(vm.Volume.Errors.Select(e => e.Message), ws))
+                foreach (var row in StringUtilities.WordWrap(vm.Volume.Errors.Select(e => e.Message), Host.WindowWidth - 5))
                 {
                     sb.AppendLine(row.Length == 0 ? row : ("    " + row));
                 }

@@ -13,8 +13,7 @@ namespace Renrimex.RAMDisk.Commands
         {
             try
             {
-                var driver = Host.Driver;
-                Host.RunTask(driver.StopDriver);
+                Host.RunTask(Host.Driver.StopDriver);
                 return true;
             }
             catch (Exception e)
