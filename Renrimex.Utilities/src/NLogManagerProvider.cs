@@ -33,7 +33,7 @@ namespace Renrimex.Utilities
         private static readonly LoggingRule SyncConsoleRule;
         private static readonly LoggingRule AsyncConsoleRule;
 
-        private static readonly ConditionalWeakTable<IFormalLogger, LoggerIdentity> Cwt =
+        private static readonly ConditionalWeakTable<IFormalLogger, LoggerIdentity> LoggerIdentities =
             new ConditionalWeakTable<IFormalLogger, LoggerIdentity>();
 
         private static bool UseNLogConfig
@@ -142,7 +142,7 @@ namespace Renrimex.Utilities
         internal static IFormalLogger LoggerFor(string name)
         {
             var logger = (IFormalLogger) LogManager.GetLogger(name, typeof(NLogProvider));
-            var identity = Cwt.GetOrCreateValue(logger);
+            var identity = LoggerIdentities.GetOrCreateValue(logger);
             logger.Trace("New {0} logger ID {1} created, {2} references",
                          name, identity.Id, identity.Referenced);
             return logger;
