@@ -7,6 +7,7 @@ using System.Linq;
 using Microsoft.Practices.Prism.Interactivity.InteractionRequest;
 using Microsoft.Win32;
 using Renrimex.RAMDisk.App;
+using Renrimex.RAMDisk.Interfaces.Infrastructure;
 using Renrimex.RAMDisk.Interfaces.Models;
 using Xunit;
 
@@ -46,6 +47,29 @@ namespace Renrimex.RAMDisk.Tests
                 Console.SetIn(keyboard);
             }
             return output.ToString();
+        }
+
+        /// <summary>A task that is complete once its condition holds: the program's event loop runs until then.</summary>
+        private sealed class Until : IProgress
+        {
+            private readonly Func<bool> _condition;
+
+            public Until(Func<bool> condition)
+            {
+                _condition = condition;
+            }
+
+            public event PropertyChangedEventHandler PropertyChanged { add { } remove { } }
+
+            public double Progress => 0;
+
+            public string StatusText => null;
+
+            public bool Complete => _condition();
+
+            public void Cancel()
+            {
+            }
         }
 
         private static string Active(string name) => Convert.ToString(Registry.GetValue(Parameters + @"\Active", name, null));
@@ -195,6 +219,7 @@ namespace Renrimex.RAMDisk.Tests
             var image = Path.Combine(Environment.CurrentDirectory, "now.img");
             ((ApplicationServices)cli.ApplicationServices).UserCanAnswer = true;
             cli.RunTask(() => cli.Driver.StartDriver());
+            cli.RunTask(() => new Until(() => cli.Driver.IsStarted));
             try
             {
                 var output = Output(() => cli.RunTask(viewModel, () => viewModel.SaveImageNow.Execute(null)), image + "\n");
